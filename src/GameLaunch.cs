@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using Game.Scripts.Main.Component;
 using Game.Scripts.Main.Platform;
 using Game.Scripts.Main.Tools;
 using LitJson;
@@ -141,6 +142,10 @@ namespace Game.Scripts.Main
                 onError: () => { OpenReminderPanel(true); },
                 onComplete: success => stepSuccess = success);
             if (!stepSuccess) yield break;
+            if (AppData.OpenLog)
+            {
+                _ = LogComponent.Instance;
+            }
             
             yield return RunSafe(SendRecordByGuest(),
                 onError: () => { OpenReminderPanel(true); },

@@ -11,7 +11,6 @@ using System.IO;
 using System;
 using System.Reflection;
 using HybridCLR;
-using SuperScrollView;
 using UnityEngine.SceneManagement;
 
 namespace Game.Scripts.Main
@@ -22,7 +21,7 @@ namespace Game.Scripts.Main
     /// </summary>
     public class LoadHotUpdate : MonoBehaviour
     {
-        private string updateUrl = AppData.ResUrl + "/AIEducation/HotUpdateLog.txt";
+        private string updateUrl => AppData.ResUrl + "/AIEducation/HotUpdateLog.txt";
         public TextMeshProUGUI tx_slider;
         public Slider sp_slider;
         public TextMeshProUGUI tx_log;
@@ -96,6 +95,10 @@ namespace Game.Scripts.Main
                 });
             }
             OnPlayMusic();
+            if (OnCheckAppVersion())
+            {
+                return;
+            }
             OnCheckPrivacy();
             // Privacy is refreshed by OnCheckPrivacy just above, so it reflects the stored flag,
             // not a value left over from an earlier call.

@@ -7,7 +7,7 @@ namespace Game.Scripts.Main.Tools
     /// and only then creates a hidden object. That hidden object is not saved and is not shown in
     /// the hierarchy.
     /// </summary>
-    public class UnitySingleton<T> : MonoBehaviour where T : Component
+    public class UnitySingleton<T> : MonoBehaviour where T : UnityEngine.Component
     {
         private static T _instance;
 
