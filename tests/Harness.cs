@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Game.Scripts.Main;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
@@ -74,12 +75,12 @@ namespace Tests
             var path = Path.Combine(Dir, "settings.json");
             File.WriteAllText(path, settings!.ToJsonString());
             _server = StubServer.Servers.Create(new[] { "--urls", ServerUrl, "--content", Cdn, "--data", Data, "--settings", path });
-            _server.StartAsync().Wait();
+            Task.Run(() => _server.StartAsync()).Wait();
         }
 
         protected void StopServer()
         {
-            _server?.StopAsync().Wait();
+            if (_server != null) Task.Run(() => _server.StopAsync()).Wait();
             _server = null;
         }
 

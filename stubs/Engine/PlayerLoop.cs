@@ -173,6 +173,7 @@ namespace UnityEngine
             Posted.Clear();
             pendingDestroy.Clear();
             quitRequested = false;
+            SceneManagement.SceneManager.active = new SceneManagement.Scene { name = "Launch" };
         }
 
         /// <summary>One line of a user's input: click NAME, key NAME, show, quit.</summary>

@@ -15,8 +15,8 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        private static Scene _active = new() { name = "Launch" };
-        public static Scene GetActiveScene() => _active;
+        internal static Scene active = new() { name = "Launch" };
+        public static Scene GetActiveScene() => active;
 
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
@@ -25,7 +25,7 @@ namespace UnityEngine.SceneManagement
             foreach (var root in GameObject.roots.ToList())
                 if (!root.dontDestroyOnLoad && (root.hideFlags & HideFlags.DontSave) != HideFlags.DontSave)
                     Object.Destroy(root);
-            _active = new Scene { name = sceneName };
+            active = new Scene { name = sceneName };
         }
     }
 }
