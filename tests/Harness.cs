@@ -35,6 +35,7 @@ namespace Tests
             Application.streamingAssetsPath = Path.Combine(Dir, "StreamingAssets");
             Application.dataPath = Path.Combine(Dir, "project", "Assets");
             Application.platform = RuntimePlatform.Android;
+            Application.isEditor = false;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Resources.Folder = Path.Combine(RepoRoot, "src", "Resources");
             Application.logMessageReceived += OnLog;

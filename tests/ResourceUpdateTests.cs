@@ -80,6 +80,33 @@ namespace Tests
             Assert.NotNull(YooUpdateManager.MainPackage);
         }
 
+        private static byte[] Load(string location)
+        {
+            var handle = YooUpdateManager.MainPackage.LoadAssetAsync<TextAsset>(location);
+            Run(() => handle.IsDone);
+            return ((TextAsset)handle.AssetObject).bytes;
+        }
+
+        [Fact]
+        public void EditorModeReadsTheProjectFolderAndWebModeFetchesWithoutCaching()
+        {
+            const string hotUpdate = "Assets/Game/Resources_moved/HotUpdateDlls/HotUpdate";
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Dir, "project", hotUpdate))!);
+            File.WriteAllText(Path.Combine(Dir, "project", hotUpdate + ".dll"), "editor");
+            Application.isEditor = true;
+            AppData.ResUrl = "https://cdn.launcher-service.example";
+            Init(YooUpdateManager.DownloadType.DefaultPackage);
+            Assert.Equal(EPlayMode.EditorSimulateMode, YooUpdateManager.mPlayMode);
+            Assert.Equal("editor", System.Text.Encoding.UTF8.GetString(Load(hotUpdate)));
+
+            Application.isEditor = false;
+            MakeDefaultPackage(CdnPackage);
+            UseServer(EPlayMode.WebPlayMode);
+            Init(YooUpdateManager.DownloadType.DefaultPackage);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(CdnPackage, "HotUpdate.dll")), Load(hotUpdate));
+            Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "yoo")));
+        }
+
         [Fact]
         public void VideoPackageRegistersAndBecomesTheVideoPackage()
         {

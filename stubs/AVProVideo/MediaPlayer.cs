@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace RenderHeads.Media.AVProVideo
 {
-    public enum MediaPathType { AbsolutePathOrURL, RelativeToProjectFolder, RelativeToStreamingAssetsFolder, RelativeToDataFolder, RelativeToPersistentDataFolder }
+    public enum MediaPathType { AbsolutePathOrURL }
 
     public interface IMediaControl
     {

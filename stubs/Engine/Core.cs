@@ -22,12 +22,12 @@ namespace UnityEngine
         private static void Write(LogType type, object message, string stackTrace = null)
         {
             var condition = message?.ToString() ?? "Null";
-            Console.WriteLine($"[{type}] {condition}");
+            Console.WriteLine($"[{type}] {condition.ReplaceLineEndings(" ")}");
             Application.RaiseLog(condition, stackTrace ?? new System.Diagnostics.StackTrace(2, true).ToString(), type);
         }
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
@@ -101,7 +101,7 @@ namespace UnityEngine
         }
     }
 
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+    public enum DeviceType { Desktop = 3 }
 
     /// <summary>Read from this machine.</summary>
     public static class SystemInfo
@@ -114,7 +114,7 @@ namespace UnityEngine
         public static string operatingSystem => RuntimeInformation.OSDescription;
     }
 
-    public enum KeyCode { None = 0, Escape = 27 }
+    public enum KeyCode { Escape = 27 }
 
     /// <summary>A key the host presses is down for the next frame only.</summary>
     public static class Input
@@ -151,7 +151,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public byte[] bytes { get; internal set; }
-        public string text => System.Text.Encoding.UTF8.GetString(bytes);
     }
 
     public class AudioClip : Object { }

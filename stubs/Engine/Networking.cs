@@ -24,10 +24,9 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-    public class UploadHandler : IDisposable
+    public class UploadHandler
     {
         internal byte[] data;
-        public void Dispose() { }
     }
 
     public class UploadHandlerRaw : UploadHandler
@@ -35,11 +34,10 @@ namespace UnityEngine.Networking
         public UploadHandlerRaw(byte[] data) => this.data = data;
     }
 
-    public class DownloadHandler : IDisposable
+    public class DownloadHandler
     {
         public byte[] data { get; internal set; }
         public string text => data == null ? null : System.Text.Encoding.UTF8.GetString(data);
-        public void Dispose() { }
     }
 
     public class DownloadHandlerBuffer : DownloadHandler { }
@@ -69,7 +67,6 @@ namespace UnityEngine.Networking
         public bool isDone => _done;
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public UnityWebRequest(string url) => this.url = url;
         public UnityWebRequest(string url, string method) : this(url) => this.method = method;
@@ -108,14 +105,13 @@ namespace UnityEngine.Networking
                 }
                 message.Content = content;
                 using var response = await Client.SendAsync(message);
-                responseCode = (long)response.StatusCode;
                 var body = await response.Content.ReadAsByteArrayAsync();
                 if (downloadHandler != null) downloadHandler.data = body;
                 if (response.IsSuccessStatusCode) result = Result.Success;
                 else
                 {
                     result = Result.ProtocolError;
-                    error = $"HTTP/1.1 {responseCode} {response.ReasonPhrase}";
+                    error = $"HTTP/1.1 {(int)response.StatusCode} {response.ReasonPhrase}";
                 }
             }
             catch (Exception e)

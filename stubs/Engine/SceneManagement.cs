@@ -6,7 +6,7 @@ using System.Linq;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum LocalPhysicsMode { None = 0, Physics2D = 1, Physics3D = 2 }
+    public enum LocalPhysicsMode { None = 0 }
 
     public struct Scene
     {

@@ -136,7 +136,7 @@ namespace YooAsset
                 if (cache == null || !Directory.Exists(dir)) return;
                 var listed = _manifest.Values.Select(e => e.file).ToHashSet();
                 foreach (var f in Directory.GetFiles(dir))
-                    if (clearMode == EFileClearMode.ClearAllBundleFiles || !listed.Contains(Path.GetFileName(f))) File.Delete(f);
+                    if (!listed.Contains(Path.GetFileName(f))) File.Delete(f);
             }));
         }
 

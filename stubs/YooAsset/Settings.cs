@@ -8,7 +8,7 @@ namespace YooAsset
 {
     public enum EPlayMode { EditorSimulateMode, OfflinePlayMode, HostPlayMode, WebPlayMode }
     public enum EOperationStatus { None, Processing, Succeed, Failed }
-    public enum EFileClearMode { ClearAllBundleFiles, ClearUnusedBundleFiles }
+    public enum EFileClearMode { ClearUnusedBundleFiles = 1 }
 
     public interface IRemoteServices
     {
