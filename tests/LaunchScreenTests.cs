@@ -74,10 +74,10 @@ namespace Tests
         {
             Application.internetReachability = NetworkReachability.NotReachable;
             StartServer();
-            Directory.CreateDirectory(Path.Combine(Cdn, "AIEducation"));
-            File.WriteAllText(Path.Combine(Cdn, "AIEducation", "HotUpdateLog.txt"), UpdateLog);
+            Directory.CreateDirectory(Path.Combine(Cdn, "v2", "AIEducation"));
+            File.WriteAllText(Path.Combine(Cdn, "v2", "AIEducation", "HotUpdateLog.txt"), UpdateLog);
             var scene = LaunchScene.Build();
-            AppData.ResUrl = "https://cdn.launcher-service.example";
+            AppData.ResUrl = "https://cdn.launcher-service.example/v2";
             scene.LoadHotUpdate.OnStartOnInitUpdate();
             Run(() => Text("tx_log") == UpdateLog);
             Assert.True(scene.LoadHotUpdate.logpanel.activeSelf);
