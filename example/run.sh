@@ -12,7 +12,7 @@ dotnet build example/Example.csproj -nologo -v q > "$RUN/build.log" 2>&1 || { ca
 dotnet build stubs/Server/Server.csproj -nologo -v q >> "$RUN/build.log" 2>&1 || { cat "$RUN/build.log"; exit 1; }
 
 # The package: the runtime's own AOT assemblies, a built assembly as HotUpdate, the Login scene.
-RUNTIME="$(dirname "$(find /usr/share/dotnet/shared/Microsoft.NETCore.App /usr/lib/dotnet/shared/Microsoft.NETCore.App -name mscorlib.dll 2>/dev/null | sort | tail -1)")"
+RUNTIME="$(dotnet --list-runtimes | awk '$1 == "Microsoft.NETCore.App" { gsub(/[][]/, "", $3); dir = $3 "/" $2 } END { print dir }')"
 DLLS="$RUN/project/Assets/Game/Resources_moved/HotUpdateDlls"
 SCENES="$RUN/project/Assets/Game/Scenes"
 rm -rf "$RUN/project" "$RUN/StreamingAssets" "$RUN/cdn"
@@ -39,5 +39,5 @@ dotnet stubs/Server/bin/Debug/net10.0/Server.dll --urls "http://127.0.0.1:$PORT"
   --content "$RUN/cdn" --data "$RUN/data" > "$RUN/server.log" 2>&1 &
 SERVER=$!
 trap 'kill $SERVER 2>/dev/null || true' EXIT
-for _ in $(seq 100); do curl -s -o /dev/null "http://127.0.0.1:$PORT/" && break; sleep 0.1; done
+for _ in $(seq 100); do (exec 3<>"/dev/tcp/127.0.0.1/$PORT") 2>/dev/null && break; sleep 0.1; done
 STUB_SERVER="http://127.0.0.1:$PORT" dotnet example/bin/Debug/net10.0/Example.dll "$MODE" "$RUN" src/Resources
