@@ -134,13 +134,9 @@ namespace Game.Scripts.Main
             var sv = LoadTools.FuncSplitStringP(Application.version, int.Parse);
             var minVersion = LoadTools.FuncSplitStringP(AppData.MinimumAppVersion, int.Parse);
             Debug.Log("检查PP版本=" + sv + "===" + minVersion);
-            // Compares each part against the part at the same index, so minVersion needs at least
-            // as many parts as sv. Any lower part counts as too old: with 1.5.0 against 1.4.2, the
-            // last part (0 < 2) makes it too old.
-            var falg = sv.Where((t, i) =>
-            {
-                return t < minVersion[i];
-            }).Any();
+            // The first part that differs decides: 1.5.0 against 1.4.2 is new enough, 1.4.9 against
+            // 1.5.0 is too old. Parts past the shorter of the two are not compared.
+            var falg = sv.Zip(minVersion, (t, m) => t.CompareTo(m)).FirstOrDefault(c => c != 0) < 0;
             if (falg)
             {
                 Instantiate(Resources.Load<GameObject>("HotUpdate/UIPackageVersionTips"), GameObject.Find("Canvas").transform);

@@ -36,6 +36,7 @@ namespace Tests
             Application.dataPath = Path.Combine(Dir, "project", "Assets");
             Application.platform = RuntimePlatform.Android;
             Application.isEditor = false;
+            Application.version = "1.0.0";
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Resources.Folder = Path.Combine(RepoRoot, "src", "Resources");
             Application.logMessageReceived += OnLog;

@@ -70,6 +70,16 @@ namespace Tests
         }
 
         [Fact]
+        public void FirstDifferingVersionPartDecides()
+        {
+            Application.version = "1.5.0";
+            StartServer(s => s["Common"]!["MinimumAppVersion"] = "1.4.2");
+            var scene = LaunchScene.Build();
+            Run(() => scene.PrivacyTips.gameObject.activeSelf);
+            Assert.Null(GameObject.Find("UIPackageVersionTips"));
+        }
+
+        [Fact]
         public void UpdateLogFromTheServerFillsTheLogPanel()
         {
             Application.internetReachability = NetworkReachability.NotReachable;
