@@ -13,8 +13,7 @@ namespace UnityEngine
 
         public AndroidJavaClass(string className)
         {
-            _type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null)
-                    ?? throw new TypeLoadException($"java class {className} not found");
+            _type = Object.FindType(className) ?? throw new TypeLoadException($"java class {className} not found");
         }
 
         public void CallStatic(string methodName, params object[] args) => Call(methodName, args);

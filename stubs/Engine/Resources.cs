@@ -80,8 +80,7 @@ namespace UnityEngine
         }
 
         private static Type FindType(string fullName) =>
-            AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName)).FirstOrDefault(t => t != null)
-            ?? throw new TypeLoadException($"prefab component type {fullName} not found");
+            Object.FindType(fullName) ?? throw new TypeLoadException($"prefab component type {fullName} not found");
 
         private static void SetField(Component component, string name, JsonElement value, System.Collections.Generic.List<GameObject> objects)
         {

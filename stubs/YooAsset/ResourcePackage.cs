@@ -54,11 +54,15 @@ namespace YooAsset
             _ => Path.Combine(Application.streamingAssetsPath, "yoo", PackageName, file),
         };
 
-        private byte[] ReadLocal(FileSystemParameters fs, string file, long size = -1)
+        /// <summary>The file's path in that file system when it is there (at that size, if given), else null.</summary>
+        private string LocalPath(FileSystemParameters fs, string file, long size = -1)
         {
             var path = fs == null ? null : PathIn(fs, file);
-            return path != null && File.Exists(path) && (size < 0 || new FileInfo(path).Length == size) ? File.ReadAllBytes(path) : null;
+            return path != null && File.Exists(path) && (size < 0 || new FileInfo(path).Length == size) ? path : null;
         }
+
+        private byte[] ReadLocal(FileSystemParameters fs, string file, long size = -1) =>
+            LocalPath(fs, file, size) is { } path ? File.ReadAllBytes(path) : null;
 
         /// <summary>
         /// An asset (size given) is read from the editor folder, the cache or the built-in folder,
@@ -117,14 +121,8 @@ namespace YooAsset
         public ResourceDownloaderOperation CreateResourceDownloader(int downloadingMaxNumber, int failedTryAgain)
         {
             var missing = cache == null ? new List<ManifestEntry>() : _manifest.Values
-                .Where(e => !HasLocal(cache, e) && (buildin == null || !HasLocal(buildin, e))).ToList();
+                .Where(e => LocalPath(cache, e.file, e.size) == null && LocalPath(buildin, e.file, e.size) == null).ToList();
             return new ResourceDownloaderOperation(this, missing, downloadingMaxNumber, failedTryAgain);
-        }
-
-        private bool HasLocal(FileSystemParameters fs, ManifestEntry e)
-        {
-            var path = PathIn(fs, e.file);
-            return File.Exists(path) && new FileInfo(path).Length == e.size;
         }
 
         /// <summary>Deletes the cached files that the manifest no longer lists.</summary>
@@ -132,10 +130,9 @@ namespace YooAsset
         {
             return new ClearCacheFilesOperation().Start<ClearCacheFilesOperation>(Set(() =>
             {
-                var dir = Path.Combine(Application.persistentDataPath, "yoo", PackageName);
-                if (cache == null || !Directory.Exists(dir)) return;
+                if (cache == null || !Directory.Exists(PathIn(cache, ""))) return;
                 var listed = _manifest.Values.Select(e => e.file).ToHashSet();
-                foreach (var f in Directory.GetFiles(dir))
+                foreach (var f in Directory.GetFiles(PathIn(cache, "")))
                     if (!listed.Contains(Path.GetFileName(f))) File.Delete(f);
             }));
         }
