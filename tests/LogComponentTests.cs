@@ -4,8 +4,10 @@ using System.Linq;
 using System.Threading;
 using Game.Scripts.Main;
 using Game.Scripts.Main.Component;
+using Game.Scripts.Main.Tools;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Tests
 {
@@ -79,8 +81,40 @@ namespace Tests
         }
     }
 
+    public class ReadsPermissionManagerOnAwake : MonoBehaviour
+    {
+        private void Awake() => _ = PermissionManager.Instance;
+    }
+
     public class SingletonTests : Harness
     {
+        private class SlowToBuild : Singleton<SlowToBuild>
+        {
+            public SlowToBuild() => Thread.Sleep(200);
+        }
+
+        [Fact]
+        public void TwoThreadsReadingTheFirstInstanceGetOneObject()
+        {
+            var both = new SlowToBuild[2];
+            var threads = new[] { new Thread(() => both[0] = SlowToBuild.Instance), new Thread(() => both[1] = SlowToBuild.Instance) };
+            foreach (var thread in threads) thread.Start();
+            foreach (var thread in threads) thread.Join();
+            Assert.Same(both[0], both[1]);
+        }
+
+        [Fact]
+        public void OneFoundInTheSceneBeforeItsAwakeStays()
+        {
+            Resources.Folder = Dir;
+            File.WriteAllText(Path.Combine(Dir, "scene.prefab"), @"{""name"": ""scene"", ""components"": [
+                {""type"": ""Tests.ReadsPermissionManagerOnAwake""}, {""type"": ""Game.Scripts.Main.PermissionManager""}]}");
+            var scene = Object.Instantiate(Resources.Load<GameObject>("scene"), null);
+            PlayerLoop.Frame();
+            Assert.True(scene);
+            Assert.Same(scene.GetComponent<PermissionManager>(), PermissionManager.Instance);
+        }
+
         [Fact]
         public void InstanceMakesAHiddenOneOrTakesTheScenesAndASecondCopyGoes()
         {

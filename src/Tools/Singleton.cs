@@ -16,7 +16,7 @@ namespace Game.Scripts.Main.Tools
                 if (_instance != null) return _instance;
                 lock (Lock)
                 {
-                    _instance = new T();
+                    if (_instance == null) _instance = new T();
                 }
 
                 return _instance;

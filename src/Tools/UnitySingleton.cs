@@ -45,7 +45,7 @@ namespace Game.Scripts.Main.Tools
             {
                 _instance = this as T;
             }
-            else
+            else if (_instance != this)
             {
                 Destroy(gameObject);
             }
