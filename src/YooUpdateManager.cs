@@ -126,8 +126,9 @@ namespace Game.Scripts.Main
         
         /// <summary>
         /// Runs the steps in order: initialise, request version, update manifest, then download or
-        /// register. Each step depends on the package and version set by the step before it. Throws
-        /// before any state changes if no server address is set.
+        /// register. Each step depends on the package and version set by the step before it, so a
+        /// failed version or manifest step ends the run in PreparationFail. Throws before any state
+        /// changes if no server address is set.
         /// </summary>
         public static IEnumerator Init(bool directDownload = true)
         {
@@ -188,6 +189,7 @@ namespace Game.Scripts.Main
                     yield return YooBuildByEditorSimulateMode();
                     yield return UpdatePackageVersion();
                     yield return UpdatePackageManifest();
+                    if (downloadState == DownloadState.PreparationFail) break;
                     //编辑器中下载完成
                     yield return SetPackageByName(true);
                     break;
@@ -197,6 +199,7 @@ namespace Game.Scripts.Main
                     yield return YooBuildByOfflinePlayMode();
                     yield return UpdatePackageVersion();
                     yield return UpdatePackageManifest();
+                    if (downloadState == DownloadState.PreparationFail) break;
                     //离线模式下下载完成
                     yield return SetPackageByName(true);
                     break;
@@ -206,6 +209,7 @@ namespace Game.Scripts.Main
                     yield return YooBuildHostPlayMode();
                     yield return UpdatePackageVersion();
                     yield return UpdatePackageManifest();
+                    if (downloadState == DownloadState.PreparationFail) break;
                     //线上资源更新比较单独不一样
                     yield return ReadyToDownload();
                     break;
@@ -215,6 +219,7 @@ namespace Game.Scripts.Main
                     yield return YooBuildWebPlayMode();
                     yield return UpdatePackageVersion();
                     yield return UpdatePackageManifest();
+                    if (downloadState == DownloadState.PreparationFail) break;
                     yield return ReadyToDownload();
                     break;
                 }
@@ -357,6 +362,8 @@ namespace Game.Scripts.Main
         //同步资源清单
         private static IEnumerator UpdatePackageManifest()
         {
+            // A failed version request leaves packageVersion stale, so the manifest is not asked for.
+            if (downloadState == DownloadState.PreparationFail) yield break;
             yield return new WaitForSecondsRealtime(0.5f);
             OnSetSlider("正在获取资源清单...", 0);
             var operation = package.UpdatePackageManifestAsync(packageVersion);
@@ -431,8 +438,8 @@ namespace Game.Scripts.Main
             yield return downloader;
             if (downloader != null)
             {
-                // Registration always runs, but a video package is only recorded when the download
-                // succeeded.
+                // Registration always runs, but a video or common package is only recorded when the
+                // download succeeded.
                 yield return SetPackageByName(downloader.Status == EOperationStatus.Succeed);
                 if (downloader.Status == EOperationStatus.Succeed)
                 {
@@ -470,7 +477,7 @@ namespace Game.Scripts.Main
 
                     break;
                 case DownloadType.CommonPackage:
-                    InitCommonPackages[packageName] = package;
+                    if (state) InitCommonPackages[packageName] = package;
                     break;
             }
 

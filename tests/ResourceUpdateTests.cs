@@ -138,6 +138,13 @@ namespace Tests
             Assert.Equal(EOperationStatus.Failed, YooUpdateManager.downloader.Status);
             Assert.EndsWith("下载资源失败", _text.text);
             Assert.Contains(Logs, l => l.StartsWith("下载 出错System.dll"));
+
+            AppData.ConfigVersion = "1";
+            var quiz = Path.Combine(Cdn, "AIEducation", "Common", "1", "quiz");
+            MakePackage(quiz, "quiz", "1", new Dictionary<string, (string, byte[])> { ["Assets/Quiz/a"] = ("a.bundle", new byte[8]) });
+            File.Delete(Path.Combine(quiz, "a.bundle"));
+            Init(YooUpdateManager.DownloadType.CommonPackage, "quiz");
+            Assert.False(YooUpdateManager.InitCommonPackages.ContainsKey("quiz"));
         }
 
         [Fact]
@@ -150,8 +157,15 @@ namespace Tests
 
             UseServer(EPlayMode.HostPlayMode);
             YooUpdateManager.downloadType = YooUpdateManager.DownloadType.DefaultPackage;
-            new GameObject("runner").AddComponent<MonoBehaviour>().StartCoroutine(YooUpdateManager.Init(true));
-            Run(() => YooUpdateManager.downloadState == YooUpdateManager.DownloadState.PreparationFail);
+            var finished = false;
+            IEnumerator InitToTheEnd()
+            {
+                yield return YooUpdateManager.Init(true);
+                finished = true;
+            }
+            new GameObject("runner").AddComponent<MonoBehaviour>().StartCoroutine(InitToTheEnd());
+            Run(() => finished);
+            Assert.Equal(YooUpdateManager.DownloadState.PreparationFail, YooUpdateManager.downloadState);
         }
 
         [Fact]
