@@ -36,6 +36,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ASecondCopyWritesNothingOnceItIsGone()
+        {
+            StartLog();
+            new GameObject("copy").AddComponent<LogComponent>();
+            PlayerLoop.Frame();
+            Debug.Log("after the copy");
+            Assert.Single(Directory.GetFiles(LogDir, "*.log"), f => File.ReadAllText(f).Contains("after the copy"));
+        }
+
+        [Fact]
         public void StartKeepsThreeOlderFilesBesideTheNewOne()
         {
             Directory.CreateDirectory(LogDir);

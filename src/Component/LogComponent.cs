@@ -182,7 +182,7 @@ namespace Game.Scripts.Main.Component
 
         public IEnumerator UploadZip(string fileName, Action onComplete, Action onFail)
         {
-            // Returns without calling either callback. A zip failure below does the same.
+            // Returns without calling either callback. A zip failure below calls onFail.
             if (!Directory.Exists(_logDir))
             {
                 yield break;
@@ -221,6 +221,7 @@ namespace Game.Scripts.Main.Component
             catch (Exception e) // 捕获最高级别异常
             {
                 Debug.LogError($"压缩日志时出错：{e.Message}");
+                onFail?.Invoke();
                 yield break;
             }
 
@@ -231,7 +232,7 @@ namespace Game.Scripts.Main.Component
             WWWForm form = new WWWForm();
             form.AddBinaryData("media", data, fileName, "application/zip");
             
-            UnityWebRequest request = UnityWebRequest.Post(ServerUrl + UploadLogZipRoute, form);
+            using UnityWebRequest request = UnityWebRequest.Post(ServerUrl + UploadLogZipRoute, form);
             yield return request.SendWebRequest();
 
             if (request.result == UnityWebRequest.Result.Success)
@@ -263,6 +264,11 @@ namespace Game.Scripts.Main.Component
         }
 
         private void OnApplicationQuit()
+        {
+            Application.logMessageReceived -= HandleLog;
+        }
+
+        private void OnDestroy()
         {
             Application.logMessageReceived -= HandleLog;
         }
