@@ -107,7 +107,7 @@ namespace Game.Scripts.Main
             
             // A HEAD request to an external site checks real connectivity, since
             // internetReachability only reports whether a network interface is available.
-            var request = new UnityWebRequest("https://www.baidu.com");
+            using var request = new UnityWebRequest("https://www.baidu.com");
             request.method = UnityWebRequest.kHttpVerbHEAD;
             yield return request.SendWebRequest();
 
@@ -296,7 +296,7 @@ namespace Game.Scripts.Main
                 throw new Exception($"WebRequest [POST] error, url: {ServerUrl} route: {GetAppCommonConfigRoute}");
             }
 
-            // A parse failure below is only logged; the step still ends as success and the AppData
+            // A parse failure below is logged and rethrown, so the step fails and the AppData
             // fields keep their earlier values.
             var webText = webRequest.downloadHandler.text;
             try
@@ -312,6 +312,7 @@ namespace Game.Scripts.Main
             catch (Exception e)
             {
                 Debug.LogError("WebRequest JsonMapper.ToObject error. " + e.Message);
+                throw;
             }
         }
 
@@ -384,7 +385,7 @@ namespace Game.Scripts.Main
                 var webResult = JsonMapper.ToObject<GetAppConfigResultDto>(webText);
                 // Aggregate builds the list in reverse, e.g. ["a","b","c"] logs "c,b,a". An empty
                 // or null list, or a missing Packages key, throws here, before any AppData
-                // assignment, and the catch below takes it.
+                // assignment, and the catch below logs it and fails the step.
                 Debug.Log($"GetConfig: ServiceUrl[{webResult.ServiceUrl.Aggregate((c, o) => o + "," + c)}] " +
                           $"WebSocketUrl[{webResult.WebSocketUrl.Aggregate((c, o) => o + "," + c)}] " +
                           $"ResUrl[{webResult.ResUrl}] " +
@@ -409,6 +410,7 @@ namespace Game.Scripts.Main
             catch (Exception e)
             {
                 Debug.LogError("WebRequest JsonMapper.ToObject error. " + e.Message);
+                throw;
             }
         }
         
@@ -434,7 +436,7 @@ namespace Game.Scripts.Main
         /// <returns>Web内容</returns>
         public static async Task<string> GetWebContent(string url)
         {
-            var www = UnityWebRequest.Get(url);
+            using var www = UnityWebRequest.Get(url);
             www.SendWebRequest();
 
             // Polls every 20 ms without blocking the calling thread.

@@ -58,16 +58,21 @@ namespace Tests
         }
 
         [Fact]
-        public void AppConfigWithoutPackagesKeepsAppDataAndGoesOn()
+        public void ConfigThatFailsToParseKeepsAppDataAndStopsAtTheReminder()
         {
             StartServer(s => s["AppConfig"]!["debug"]!.AsObject().Remove("Packages"));
             AppData.ResUrl = "https://kept.example";
-            LaunchScene.Build();
-            Run(Launched);
-
+            var scene = LaunchScene.Build();
+            Run(() => scene.ReminderPanel.activeSelf);
             Assert.Equal("https://kept.example", AppData.ResUrl);
             Assert.Contains(Logs, l => l.StartsWith("WebRequest JsonMapper.ToObject error."));
-            Assert.True(File.Exists(Path.Combine(Data, "records.jsonl")));
+
+            StopServer();
+            StartServer(s => s["Common"]!["MinimumAppVersion"] = new JsonArray());
+            PlayerLoop.Command("click BtnConfirm");
+            Run(() => scene.ReminderPanel.activeSelf);
+            Assert.False(File.Exists(Path.Combine(Data, "records.jsonl")));
+            Assert.False(Launched());
         }
 
         [Fact]
