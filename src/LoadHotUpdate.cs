@@ -238,7 +238,7 @@ namespace Game.Scripts.Main
         }
         void StartGame()
         {
-            Debug.Log("开始游戏====" + YooUpdateManager.package?.ToString() == null);
+            Debug.Log("开始游戏====" + (YooUpdateManager.package?.ToString() == null));
             OnSetSlider("补充数据完成", 1);
             // AOT metadata was already loaded in LoadDllAssets, so generic calls in the hot update
             // assembly can be resolved.

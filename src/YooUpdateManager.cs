@@ -284,9 +284,9 @@ namespace Game.Scripts.Main
             }
 
             var createParameters = new HostPlayModeParameters();
-            // For example, StreamingAssets/yoo/VideoPackage/VideoPackage.version. When this file
-            // is missing, only the remote cache is used.
-            var file = Path.Combine(Application.streamingAssetsPath, "yoo", downloadType.ToString(), downloadType+ ".version");
+            // For example, StreamingAssets/yoo/lesson1/lesson1.version. When this file is missing,
+            // only the remote cache is used.
+            var file = Path.Combine(Application.streamingAssetsPath, "yoo", packageName, packageName+ ".version");
             if (File.Exists(file))
             {
                 Debug.Log($"本地存在 {file} 文件");
