@@ -189,7 +189,6 @@ namespace Game.Scripts.Main
                     yield return YooBuildByEditorSimulateMode();
                     yield return UpdatePackageVersion();
                     yield return UpdatePackageManifest();
-                    if (downloadState == DownloadState.PreparationFail) break;
                     //编辑器中下载完成
                     yield return SetPackageByName(true);
                     break;
@@ -199,7 +198,6 @@ namespace Game.Scripts.Main
                     yield return YooBuildByOfflinePlayMode();
                     yield return UpdatePackageVersion();
                     yield return UpdatePackageManifest();
-                    if (downloadState == DownloadState.PreparationFail) break;
                     //离线模式下下载完成
                     yield return SetPackageByName(true);
                     break;
@@ -209,7 +207,6 @@ namespace Game.Scripts.Main
                     yield return YooBuildHostPlayMode();
                     yield return UpdatePackageVersion();
                     yield return UpdatePackageManifest();
-                    if (downloadState == DownloadState.PreparationFail) break;
                     //线上资源更新比较单独不一样
                     yield return ReadyToDownload();
                     break;
@@ -219,7 +216,6 @@ namespace Game.Scripts.Main
                     yield return YooBuildWebPlayMode();
                     yield return UpdatePackageVersion();
                     yield return UpdatePackageManifest();
-                    if (downloadState == DownloadState.PreparationFail) break;
                     yield return ReadyToDownload();
                     break;
                 }
@@ -386,6 +382,7 @@ namespace Game.Scripts.Main
         /// </summary>
         private static IEnumerator ReadyToDownload()
         {
+            if (downloadState == DownloadState.PreparationFail) yield break;
             yield return new WaitForSecondsRealtime(0.5f);
             OnSetSlider("开始下载" + downloadName +"资源...", 0);
 
@@ -455,6 +452,8 @@ namespace Game.Scripts.Main
         //设置资源包为默认资源包
         private static IEnumerator SetPackageByName(bool state = true)
         {
+            // A failed version or manifest step leaves nothing to register.
+            if (downloadState == DownloadState.PreparationFail) yield break;
             Debug.Log("设置包体：" + packageName);
             switch (downloadType)
             {
