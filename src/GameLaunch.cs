@@ -224,7 +224,7 @@ namespace Game.Scripts.Main
                 },"POST");
             
             float timeoutDuration = 10f;
-            float elapsedTime = Time.time;
+            float startTime = Time.time;
             WaitForFixedUpdate wait = new WaitForFixedUpdate();
 
             // Time.time is scaled game time, so the 10 second limit counts game seconds and is
@@ -232,7 +232,7 @@ namespace Game.Scripts.Main
             while (!webRequest.isDone)
             {
                 // 超时
-                if (Time.time - elapsedTime > timeoutDuration)
+                if (Time.time - startTime > timeoutDuration)
                 {
                     Debug.LogError("GetAppCommonConfig 请求超时");
                     throw new Exception("GetAppCommonConfig 请求超时");
@@ -275,14 +275,14 @@ namespace Game.Scripts.Main
                 new EmptyDto(), "POST");
             
             float timeoutDuration = 10f;
-            float elapsedTime = Time.time;
+            float startTime = Time.time;
             WaitForFixedUpdate wait = new WaitForFixedUpdate();
             
             
             while (!webRequest.isDone)
             {
                 // 超时
-                if (Time.time - elapsedTime > timeoutDuration)
+                if (Time.time - startTime > timeoutDuration)
                 {
                     Debug.LogWarning("GetAppCommonConfig 请求超时");
                     throw new Exception("GetAppCommonConfig 请求超时");
@@ -301,13 +301,13 @@ namespace Game.Scripts.Main
             var webText = webRequest.downloadHandler.text;
             try
             {
-                var serverTimeResult = JsonMapper.ToObject<GetAppCommonConfigResultDto>(webText);
-                Debug.Log($"GetAppVersion: CurrentAppVersion[{serverTimeResult.CurrentAppVersion}] " +
-                          $"MinimumAppVersion[{serverTimeResult.MinimumAppVersion}] " +
-                          $"Time[{serverTimeResult.Time}]");
-                AppData.CurrentAppVersion = serverTimeResult.CurrentAppVersion;
-                AppData.MinimumAppVersion = serverTimeResult.MinimumAppVersion;
-                AppData.Time = serverTimeResult.Time;
+                var commonConfigResult = JsonMapper.ToObject<GetAppCommonConfigResultDto>(webText);
+                Debug.Log($"GetAppVersion: CurrentAppVersion[{commonConfigResult.CurrentAppVersion}] " +
+                          $"MinimumAppVersion[{commonConfigResult.MinimumAppVersion}] " +
+                          $"Time[{commonConfigResult.Time}]");
+                AppData.CurrentAppVersion = commonConfigResult.CurrentAppVersion;
+                AppData.MinimumAppVersion = commonConfigResult.MinimumAppVersion;
+                AppData.Time = commonConfigResult.Time;
             }
             catch (Exception e)
             {
@@ -358,13 +358,13 @@ namespace Game.Scripts.Main
                 UnityWebRequest.kHttpVerbPOST);
             
             float timeoutDuration = 10f;
-            float elapsedTime = Time.time;
+            float startTime = Time.time;
             WaitForFixedUpdate wait = new WaitForFixedUpdate();
             
             while (!webRequest.isDone)
             {
                 // 超时
-                if (Time.time - elapsedTime > timeoutDuration)
+                if (Time.time - startTime > timeoutDuration)
                 {
                     Debug.LogError("GetAppCommonConfig 请求超时");
                     throw new Exception("GetAppCommonConfig 请求超时");

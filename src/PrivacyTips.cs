@@ -17,7 +17,7 @@ namespace Game.Scripts.Main
         public Button btn_Back;
         public Button btn_quit;
         string url = "https://www.privacy-site.example/privacy-policy/";
-        string curl = "https://www.privacy-site.example/privacy-policy/child/";
+        string childUrl = "https://www.privacy-site.example/privacy-policy/child/";
         public LoadHotUpdate loadHotUpdate;
         int state = 0;
         void Start()
@@ -48,7 +48,7 @@ namespace Game.Scripts.Main
         }
         void OnClickChildPrivacy()
         {
-            Application.OpenURL(curl);
+            Application.OpenURL(childUrl);
         }
         /// <summary>
         /// Stores consent before starting the update, so the next launch skips this dialog.

@@ -59,13 +59,13 @@ namespace Game.Scripts.Main
             }
             else
             {
-                string str1 = $"此章节大小：{mb:F2}Mb，是否下载？";
+                string sizeText = $"此章节大小：{mb:F2}Mb，是否下载？";
 
-                string str2 = $"此章节有更新，是否下载{mb:F2}Mb资源？";
+                string updateText = $"此章节有更新，是否下载{mb:F2}Mb资源？";
 
                 // A saved key for this package means it was downloaded before, so the text calls
                 // it an update.
-                content = PlayerPrefs.HasKey(YooUpdateManager.packageName) ? str2 : str1;
+                content = PlayerPrefs.HasKey(YooUpdateManager.packageName) ? updateText : sizeText;
             }
 
             if (tx_desc)

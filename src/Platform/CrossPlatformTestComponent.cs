@@ -54,19 +54,19 @@ namespace Game.Scripts.Main.Platform
 
         private void OnIsWxAppInstalled()
         {
-            var isWxAppInstalled = PlatMsgManager.Instance.GetStringFormPlatform((int)PlatMsgType.IsWxAppInstalled);
+            var isWxAppInstalled = PlatMsgManager.Instance.GetStringFromPlatform((int)PlatMsgType.IsWxAppInstalled);
             Debug.Log($"isWxAppInstalled: {isWxAppInstalled}");
         }
 
         private void OnIsH265()
         {
-            var isH265 = PlatMsgManager.Instance.GetStringFormPlatform((int)PlatMsgType.IsH265);
+            var isH265 = PlatMsgManager.Instance.GetStringFromPlatform((int)PlatMsgType.IsH265);
             Debug.Log($"h265 is {isH265}");
         }
 
         public void OnApplePay()
         {
-            var canMakePayment = PlatMsgManager.Instance.GetStringFormPlatform((int)PlatMsgType.IsCanIapPay);
+            var canMakePayment = PlatMsgManager.Instance.GetStringFromPlatform((int)PlatMsgType.IsCanIapPay);
             Debug.Log($"start apple pay, can make payment: {canMakePayment}, product id: {Data} ...");
             // Only the exact reply "false" stops the purchase. Any other reply, including an empty
             // one, still sends the request with Data.

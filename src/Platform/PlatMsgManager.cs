@@ -39,7 +39,7 @@ namespace Game.Scripts.Main.Platform
                 paramString1, paramString2, paramString3);
         }
 
-        public string GetStringFormPlatform(int msgId)
+        public string GetStringFromPlatform(int msgId)
         {
             return _bridge == null ? "" : _bridge.CallStatic<string>("getStringFromPlatform", msgId);
         }
