@@ -131,17 +131,17 @@ namespace Game.Scripts.Main
         bool OnCheckAppVersion()
         {
             Debug.Log("检查PP版本=" + Application.version + "===" + AppData.MinimumAppVersion);
-            var sv = LoadTools.FuncSplitStringP(Application.version, int.Parse);
+            var appVersion = LoadTools.FuncSplitStringP(Application.version, int.Parse);
             var minVersion = LoadTools.FuncSplitStringP(AppData.MinimumAppVersion, int.Parse);
-            Debug.Log("检查PP版本=" + sv + "===" + minVersion);
+            Debug.Log("检查PP版本=" + appVersion + "===" + minVersion);
             // The first part that differs decides: 1.5.0 against 1.4.2 is new enough, 1.4.9 against
             // 1.5.0 is too old. Parts past the shorter of the two are not compared.
-            var falg = sv.Zip(minVersion, (t, m) => t.CompareTo(m)).FirstOrDefault(c => c != 0) < 0;
-            if (falg)
+            var tooOld = appVersion.Zip(minVersion, (t, m) => t.CompareTo(m)).FirstOrDefault(c => c != 0) < 0;
+            if (tooOld)
             {
                 Instantiate(Resources.Load<GameObject>("HotUpdate/UIPackageVersionTips"), GameObject.Find("Canvas").transform);
             }
-            return falg;
+            return tooOld;
         }
         public void OnStartOnInitUpdate()
         {
@@ -258,8 +258,8 @@ namespace Game.Scripts.Main
             PlayerPrefs.SetInt(Application.productName + "Pricacy", 1);
             // Single mode replaces the launch scene, which destroys this object and triggers
             // OnDestroy.
-            SceneHandle scene1Handle = YooUpdateManager.MainPackage.LoadSceneAsync(sceneName, LoadSceneMode.Single, LocalPhysicsMode.None, false);
-            yield return scene1Handle;
+            SceneHandle sceneHandle = YooUpdateManager.MainPackage.LoadSceneAsync(sceneName, LoadSceneMode.Single, LocalPhysicsMode.None, false);
+            yield return sceneHandle;
         }
 
         void OnSetSlider(string str, float f)
@@ -277,8 +277,7 @@ namespace Game.Scripts.Main
         private void OnDestroy()
         {
             // Frees assets the launch scene used once it is unloaded.
-            var package = YooUpdateManager.MainPackage;
-            package?.UnloadUnusedAssetsAsync();
+            YooUpdateManager.MainPackage?.UnloadUnusedAssetsAsync();
         }
     }
 }

@@ -388,7 +388,6 @@ namespace Game.Scripts.Main
 
             int downloadingMaxNum = 10;
             int failedTryAgain = 3;
-            downloader = null;
             downloader = package.CreateResourceDownloader(downloadingMaxNum, failedTryAgain);
             if (downloader == null)
             {
@@ -406,8 +405,6 @@ namespace Game.Scripts.Main
                 yield break;
             }
 
-            var totalDownloadCount = downloader.TotalDownloadCount; //下载文件的总数
-            var totalDownloadBytes = downloader.TotalDownloadBytes; //总大小
             TotalDownloadBytes = downloader.TotalDownloadBytes; //总大小
             downloader.DownloadFinishCallback = OnDownloadOverFunction; //下载完成
             downloader.DownloadErrorCallback = OnDownloadErrorFunction; //下载出错
@@ -425,8 +422,7 @@ namespace Game.Scripts.Main
                 OnCreateDownloadTips();
                 while (!_startDownloading)
                 {
-                    var waitForFixedUpdate = new WaitForFixedUpdate();
-                    yield return waitForFixedUpdate;
+                    yield return new WaitForFixedUpdate();
                 }
             }
 
@@ -556,7 +552,7 @@ namespace Game.Scripts.Main
             var val = (float)value.CurrentDownloadBytes / value.TotalDownloadBytes;
             downloading = val;
             var rate = (float)value.CurrentDownloadBytes / value.TotalDownloadBytes * 100;
-            string text ="" + rate.ToString("F2");
+            string text = rate.ToString("F2");
             if (hotUpdate)
             {
                 OnSetSlider("正在下载"+downloadName+"资源..." + text + "%", val);
@@ -640,12 +636,12 @@ namespace Game.Scripts.Main
         {
         }
 
-        public static IEnumerator ForceUnloadAllAssets(string packageName1)
+        public static IEnumerator ForceUnloadAllAssets(string unloadPackageName)
         {
-            ResourcePackage resourcePackage1 = YooAssets.TryGetPackage(packageName1);
-            if (resourcePackage1 != null)
+            ResourcePackage resourcePackage = YooAssets.TryGetPackage(unloadPackageName);
+            if (resourcePackage != null)
             {
-                var operation = resourcePackage1.DestroyAsync();
+                var operation = resourcePackage.DestroyAsync();
                 yield return operation;
             }
         }

@@ -157,11 +157,8 @@ namespace Game.Scripts.Main.Component
         /// </summary>
         void CleanOldLogKeys(float now)
         {
-            // 获取当前状态
-            var currentKeys = _logTimestamps;
-    
             // 创建临时安全的移除列表
-            var keysToRemove = currentKeys
+            var keysToRemove = _logTimestamps
                 .Where(kv => now - kv.Value > LogSuppressInterval * 2)
                 .Select(kv => kv.Key)
                 .ToList();

@@ -35,24 +35,16 @@ namespace Game.Scripts.Main.Platform
         protected void OnMessage(string param)
         {
             JsonData jd = JsonMapper.ToObject(param);
-            var msgId = (int)jd["MsgId"];
-            var paramInt1 = (int)jd["ParamInt1"];
-            var paramInt2 = (int)jd["ParamInt2"];
-            var paramInt3 = (int)jd["ParamInt3"];
-            var paramString1 = (string)jd["ParamString1"];
-            var paramString2 = (string)jd["ParamString2"];
-            var paramString3 = (string)jd["ParamString3"];
-            var platformMsg = new PlatformMsg
+            _msgQueue.Enqueue(new PlatformMsg
             {
-                MsgId = msgId, 
-                ParamInt1 = paramInt1, 
-                ParamInt2 = paramInt2, 
-                ParamInt3 = paramInt3, 
-                ParamString1 = paramString1,
-                ParamString2 = paramString2,
-                ParamString3 = paramString3
-            };
-            _msgQueue.Enqueue(platformMsg);
+                MsgId = (int)jd["MsgId"],
+                ParamInt1 = (int)jd["ParamInt1"],
+                ParamInt2 = (int)jd["ParamInt2"],
+                ParamInt3 = (int)jd["ParamInt3"],
+                ParamString1 = (string)jd["ParamString1"],
+                ParamString2 = (string)jd["ParamString2"],
+                ParamString3 = (string)jd["ParamString3"]
+            });
         }
 
         void Update()
